@@ -79,6 +79,12 @@ namespace StockQuote.Tests
             return File.Exists(General.pathLOG) ? File.ReadAllText(General.pathLOG) : "";
         }
 
+        /// <summary>An ETF page with its Nav box, quoting 12,345 EUR on the date given.</summary>
+        protected static string paginaETF(string data)
+        {
+            return "<div class=\"boxnews_gray_te\">Nav</div>\n<ul><li id=\"punto\"><b>" + data + "</b> 12,345 EUR</li></ul>";
+        }
+
         protected static string giorno(int giorniFa, string formato)
         {
             return DateTime.Today.AddDays(-giorniFa).ToString(formato);

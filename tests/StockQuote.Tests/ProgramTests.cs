@@ -37,8 +37,7 @@ namespace StockQuote.Tests
         public ProgramTests()
         {
             sql("INSERT INTO Prodotti (key, isin, valuta, TKLinkBorsa) VALUES (5, 'IT0000000005', 'EUR', '/borsa/etf/scheda/IT0000000005.html')");
-            pagina(BORSA + "/borsa/etf/scheda/IT0000000005.html",
-                   "<div class=\"boxnews_gray_te\">Nav</div>\n<ul><li id=\"punto\"><b>" + giorno(1, "dd/MM/yyyy") + "</b> 12,345 EUR</li></ul>");
+            pagina(BORSA + "/borsa/etf/scheda/IT0000000005.html", paginaETF(giorno(1, "dd/MM/yyyy")));
             foreach (string nome in new[] { "data", "valore", "valuta" })
             {
                 new myRegistryApp.RegGest().deleteValue(General.MYAPP_REGISTRY + cartellaReg, nome);

@@ -24,7 +24,7 @@ namespace StockQuote.Tests
         public static readonly object[][] pagine =
         {
             new object[] { "/borsa/etf/scheda/IT0000000005.html",
-                "<div class=\"boxnews_gray_te\">Nav</div>\n<ul><li id=\"punto\"><b>" + giorno(2, "dd/MM/yyyy") + "</b> 12,345 EUR</li></ul>",
+                paginaETF(giorno(2, "dd/MM/yyyy")),
                 "12.345", "EUR" },
             // A share page with the spaced "name" cells: the currency is the second of them.
             new object[] { "/borsa/azioni/scheda/IT0000000005.html",
@@ -83,7 +83,7 @@ namespace StockQuote.Tests
         public void aQuoteOlderThanSevenDaysIsNotStored()
         {
             string path = "/borsa/etf/scheda/vecchio.html";
-            pagina(BORSA + path, "<div class=\"boxnews_gray_te\">Nav</div>\n<ul><li id=\"punto\"><b>" + giorno(8, "dd/MM/yyyy") + "</b> 12,345 EUR</li></ul>");
+            pagina(BORSA + path, paginaETF(giorno(8, "dd/MM/yyyy")));
 
             Assert.False(downloadValue.aggiornaValoriBorsa(KEY, path, 0, 2));
 
