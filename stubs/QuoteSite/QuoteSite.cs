@@ -27,8 +27,6 @@ namespace QuoteSite
         /// <summary>The port listened on (the one asked for, or the one given for port 0).</summary>
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-        public void Stop() { listener.Stop(); }
-
         private void serve()
         {
             while (true)

@@ -42,9 +42,14 @@ namespace StockQuote.Tests
             File.Delete(General.pathLOG);
             File.Delete(pathDB);
             sql(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Prodotti.sql")));
+            azzeraRegistro(CARTELLA_REG);
+        }
+
+        protected static void azzeraRegistro(string cartellaReg)
+        {
             foreach (string nome in new[] { "key", "data", "valore", "valuta" })
             {
-                new myRegistryApp.RegGest().deleteValue(General.MYAPP_REGISTRY + CARTELLA_REG, nome);
+                new myRegistryApp.RegGest().deleteValue(General.MYAPP_REGISTRY + cartellaReg, nome);
             }
         }
 

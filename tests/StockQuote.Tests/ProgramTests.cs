@@ -12,7 +12,6 @@ namespace StockQuote.Tests
     public class ProgramTests : Ambiente
     {
         static readonly string cartellaReg = cartella.Split(Path.DirectorySeparatorChar)[1];
-        static readonly string pathLOG = Path.Combine(cartella, "StockQuoteLOG.txt");
 
         static string avvia(params string[] args)
         {
@@ -38,10 +37,7 @@ namespace StockQuote.Tests
         {
             sql("INSERT INTO Prodotti (key, isin, valuta, TKLinkBorsa) VALUES (5, 'IT0000000005', 'EUR', '/borsa/etf/scheda/IT0000000005.html')");
             pagina(BORSA + "/borsa/etf/scheda/IT0000000005.html", paginaETF(giorno(1, "dd/MM/yyyy")));
-            foreach (string nome in new[] { "data", "valore", "valuta" })
-            {
-                new myRegistryApp.RegGest().deleteValue(General.MYAPP_REGISTRY + cartellaReg, nome);
-            }
+            azzeraRegistro(cartellaReg);
             new myRegistryApp.RegGest().setValue(General.MYAPP_REGISTRY + cartellaReg, "key", "5");
         }
 
@@ -54,7 +50,7 @@ namespace StockQuote.Tests
             Assert.Equal(giorno(1, "dd/MM/yyyy"), registro(cartellaReg, "data"));
             Assert.Equal("12.345", registro(cartellaReg, "valore"));
             Assert.Equal("EUR", registro(cartellaReg, "valuta"));
-            Assert.False(File.Exists(pathLOG));
+            Assert.False(File.Exists(General.pathLOG));
         }
 
         [Fact]
@@ -63,12 +59,12 @@ namespace StockQuote.Tests
             avvia("3");
 
             Assert.Equal("", registro(cartellaReg, "valore"));
-            Assert.False(File.Exists(pathLOG));
+            Assert.False(File.Exists(General.pathLOG));
 
             avvia();
 
             Assert.Equal("", registro(cartellaReg, "valore"));
-            Assert.Contains("Errore nell'opzione trasmessa -- ", File.ReadAllText(pathLOG));
+            Assert.Contains("Errore nell'opzione trasmessa -- ", log());
         }
     }
 }
