@@ -128,7 +128,7 @@ namespace StockQuote
         public static string strConn = "Provider=Microsoft.Jet.OLEDB.4.0;" +
                  "Data Source=" + pathDB + ";" +
                  "Persist Security Info=False;" +
-                 "Jet OLEDB:Database Password=<DB_PASSWORD>";
+                 "Jet OLEDB:Database Password=" + psw;
         /// <summary>
         /// Percorso del LOG
         /// </summary>

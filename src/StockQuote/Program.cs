@@ -67,7 +67,7 @@ namespace StockQuote
 
                 switch (memDBReg)
                 {
-                    case 2:
+                    case General.kProdottoSingolo:
                         { 
                             // Aggiorna i valori di un prodotto selezionato.
                             aggiornaSingolo(memDBReg);
@@ -96,7 +96,7 @@ namespace StockQuote
         private static void aggiornaSingolo(Int16 memDBReg)
         {
             // Recupera la key del prodotto selezionato
-            string wSubKeySTOCK = "SOFTWARE\\STOCK\\" + General.myFolder;
+            string wSubKeySTOCK = General.MYAPP_REGISTRY + General.myFolder;
             myRegistryApp.RegGest mySTOCKREGISTRY = new myRegistryApp.RegGest();
             // A missing registry value converts to 0, so the lookup then searches for key 0.
             Int32 myKEY = Convert.ToInt32(mySTOCKREGISTRY.getValue(wSubKeySTOCK, "key"));            

@@ -141,7 +141,7 @@ namespace StockQuote
 
             // Quotes dated more than 7 days before now are not stored.
             DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0));
+            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
             // Keeps only the first 11 characters of the current date-time text, then parses them
             // back to get today's date at midnight. This depends on the current culture's format.
@@ -261,11 +261,11 @@ namespace StockQuote
                     {
                         // Only mode 2 writes anything. Any other value leaves the result false
                         // even when the quote is valid.
-                        if (memDBReg == 2)
+                        if (memDBReg == General.kProdottoSingolo)
                         {
                             // All products share this one registry key, so each call overwrites
                             // the previous quote. The setValue results are not checked.
-                            String myPathReg = "SOFTWARE\\STOCK\\" + General.myFolder;
+                            String myPathReg = General.MYAPP_REGISTRY + General.myFolder;
                             myRegistryApp.RegGest myReg = new myRegistryApp.RegGest();
 
                             myReg.setValue(myPathReg, "data", myData2);
@@ -320,7 +320,7 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0));
+            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             DateTime dt1 = DateTime.Now;
@@ -528,9 +528,9 @@ namespace StockQuote
 
                     if (riscC == 0 || riscC > 0)
                     {
-                        if (memDBReg == 2)
+                        if (memDBReg == General.kProdottoSingolo)
                         {
-                            String myPathReg = "SOFTWARE\\STOCK\\" + General.myFolder;
+                            String myPathReg = General.MYAPP_REGISTRY + General.myFolder;
                             myRegistryApp.RegGest myReg = new myRegistryApp.RegGest();
 
                             myReg.setValue(myPathReg, "data", myData2);
@@ -586,7 +586,7 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0));
+            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             DateTime dt1 = DateTime.Now;
@@ -776,9 +776,9 @@ namespace StockQuote
 
                     if (riscC == 0 || riscC > 0)
                     {
-                        if (memDBReg == 2)
+                        if (memDBReg == General.kProdottoSingolo)
                         {
-                            String myPathReg = "SOFTWARE\\STOCK\\" + General.myFolder;
+                            String myPathReg = General.MYAPP_REGISTRY + General.myFolder;
                             myRegistryApp.RegGest myReg = new myRegistryApp.RegGest();
 
                             myReg.setValue(myPathReg, "data", myData2);
@@ -830,7 +830,7 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0));
+            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             DateTime dt1 = DateTime.Now;
@@ -949,9 +949,9 @@ namespace StockQuote
 
                     if (riscC == 0 || riscC > 0)
                     {
-                        if (memDBReg == 2)
+                        if (memDBReg == General.kProdottoSingolo)
                         {
-                            String myPathReg = "SOFTWARE\\STOCK\\" + General.myFolder;
+                            String myPathReg = General.MYAPP_REGISTRY + General.myFolder;
                             myRegistryApp.RegGest myReg = new myRegistryApp.RegGest();
 
                             myReg.setValue(myPathReg, "data", myData2);
@@ -1004,7 +1004,7 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(7, 0, 0, 0));
+            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             
@@ -1083,9 +1083,9 @@ namespace StockQuote
 
                     if (riscC == 0 || riscC > 0)
                     {
-                        if (memDBReg == 2)
+                        if (memDBReg == General.kProdottoSingolo)
                         {
-                            String myPathReg = "SOFTWARE\\STOCK\\" + General.myFolder;
+                            String myPathReg = General.MYAPP_REGISTRY + General.myFolder;
                             myRegistryApp.RegGest myReg = new myRegistryApp.RegGest();
 
                             myReg.setValue(myPathReg, "data", myData2);
