@@ -27,7 +27,7 @@ namespace StockQuote
         /// link column from them; changing them changes which column is read.
         /// </summary>
         public const short kLinkF = 1;
-        public const short kLinks = 2;
+        public const short kLinkS = 2;
 
         /// <summary>
         /// Per la tipologia dei file da scaricare...
@@ -40,7 +40,7 @@ namespace StockQuote
         /// <summary>
         /// Contiene ETF
         /// </summary>
-        public const short kEFT = 2;
+        public const short kETF = 2;
         /// <summary>
         /// Define FEA ...e tipi 4 varie
         /// </summary>

@@ -141,7 +141,7 @@ namespace StockQuote
                         case General.kLinkF:
                             d = objDr["TKLinkMFinanza"].ToString();
                             break;
-                        case General.kLinks:
+                        case General.kLinkS:
                             d = objDr["TKLinkMStar"].ToString();
                             break;
                     }

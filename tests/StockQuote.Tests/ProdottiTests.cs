@@ -29,7 +29,7 @@ namespace StockQuote.Tests
         {
             Assert.Equal(9, Prodotti.riportaPrimaKeyLink(General.kLinkB));
             Assert.Equal(9, Prodotti.riportaPrimaKeyLink(General.kLinkF));
-            Assert.Equal(8, Prodotti.riportaPrimaKeyLink(General.kLinks));
+            Assert.Equal(8, Prodotti.riportaPrimaKeyLink(General.kLinkS));
             Assert.Equal(0, Prodotti.riportaPrimaKeyLink(7));
         }
     }
