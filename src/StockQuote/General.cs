@@ -1,7 +1,6 @@
 namespace StockQuote
 {
     using System;
-    using System.Data.SqlClient;
     using System.Globalization;
 
     /// <summary>

@@ -1,7 +1,6 @@
 namespace StockQuote
 {
     using System;
-    using System.Data.SqlClient;
     using System.IO;
     using System.Net;
 
@@ -80,8 +79,6 @@ namespace StockQuote
                     {
                         client.Headers[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows; U; Windows NT 6.1; en-US; rv:1.9.2.13) Gecko/20101203 Firefox/3.6.13";
                         pgStr = client.DownloadString(url);
-
-                        client.Dispose();
                     }
                 }
                 catch (Exception esc)
@@ -163,8 +160,6 @@ namespace StockQuote
                     {
                         client.Headers[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows; U; Windows NT 6.1; en-US; rv:1.9.2.13) Gecko/20101203 Firefox/3.6.13";
                         pgStr = client.DownloadString(url);
-
-                        client.Dispose();
                     }
                 }
                 catch (Exception esc)

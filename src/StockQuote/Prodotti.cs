@@ -29,14 +29,10 @@ namespace StockQuote
             string sql = "SELECT * FROM Prodotti WHERE isin = ?";
             try
             {
-                objCmdSelect = new OleDbCommand(sql, objCnn);
-                // The command object built above is replaced by one taken from the connection;
-                // only this second command is run and disposed.
                 objCmdSelect = objCnn.CreateCommand();
                 objCmdSelect.CommandText = sql;
                 objCmdSelect.Parameters.AddWithValue("@isin", isin ?? "");
-                OleDbDataReader objDr = null;
-                objDr = objCmdSelect.ExecuteReader();
+                OleDbDataReader objDr = objCmdSelect.ExecuteReader();
 
                 if (objDr.Read()) { risultato = true; }
                 objCmdSelect.Dispose();
@@ -75,11 +71,9 @@ namespace StockQuote
             string sql = "SELECT * FROM Prodotti WHERE key = " + key;
             try
             {
-                objCmdSelect = new OleDbCommand(sql, objCnn);
                 objCmdSelect = objCnn.CreateCommand();
                 objCmdSelect.CommandText = sql;
-                OleDbDataReader objDr = null;
-                objDr = objCmdSelect.ExecuteReader();
+                OleDbDataReader objDr = objCmdSelect.ExecuteReader();
 
                 if (objDr.Read())
                 {
@@ -124,11 +118,9 @@ namespace StockQuote
             string sql = "SELECT * FROM Prodotti ORDER BY key DESC;";
             try
             {
-                objCmdSelect = new OleDbCommand(sql, objCnn);
                 objCmdSelect = objCnn.CreateCommand();
                 objCmdSelect.CommandText = sql;
-                OleDbDataReader objDr = null;
-                objDr = objCmdSelect.ExecuteReader();
+                OleDbDataReader objDr = objCmdSelect.ExecuteReader();
 
                 string d = null;
                 while (objDr.Read())
@@ -189,11 +181,9 @@ namespace StockQuote
             string sql = "SELECT * FROM Prodotti WHERE key = " + key;
             try
             {
-                objCmdSelect = new OleDbCommand(sql, objCnn);
                 objCmdSelect = objCnn.CreateCommand();
                 objCmdSelect.CommandText = sql;
-                OleDbDataReader objDr = null;
-                objDr = objCmdSelect.ExecuteReader();
+                OleDbDataReader objDr = objCmdSelect.ExecuteReader();
 
                 if (objDr.Read())
                 {

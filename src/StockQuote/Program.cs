@@ -138,12 +138,10 @@ namespace StockQuote
 
             try
             {
-                dbaCmd = new OleDbCommand(wStrSQL, dbaConn);
                 dbaCmd = dbaConn.CreateCommand();
                 dbaCmd.CommandText = wStrSQL;
 
-                OleDbDataReader wRetDbReader = null;
-                wRetDbReader = dbaCmd.ExecuteReader();
+                OleDbDataReader wRetDbReader = dbaCmd.ExecuteReader();
 
                 // Only the first matching row is read. Blank columns leave the field unchanged, so
                 // it keeps its empty default.

@@ -129,7 +129,6 @@ namespace StockQuote
             Double myValoreFinale;
             String myValoreStr;
             String myValuta = null;
-            String mySubMatch_2;
             String myDataUpdate;
             String myData1_1;
             String myData2;
@@ -140,8 +139,7 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             // Quotes dated more than 7 days before now are not stored.
-            DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
             // Keeps only the first 11 characters of the current date-time text, then parses them
             // back to get today's date at midnight. This depends on the current culture's format.
@@ -156,7 +154,6 @@ namespace StockQuote
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
-            mySubMatch_2 = "0";
 
 
             mySubmatch = null;
@@ -191,8 +188,6 @@ namespace StockQuote
 
 
                 String[] myPar = mySubmatch.Split();
-
-                mySubMatch_2 = myPar[0].Trim();
 
                 myVal = Convert.ToDouble(myPar[0].Trim());
 
@@ -308,9 +303,7 @@ namespace StockQuote
 
             Double myValoreFinale;
             String myValoreStr;
-            String mySubMatch_2;
             String myDataUpdate = "";
-            String myData1;
             String myData1_1;
             String myData2;
             String myAppMat;
@@ -319,8 +312,7 @@ namespace StockQuote
             if (key == 0) { return false; }
             String myProdIsin = Prodotti.riportaIsin(key);
 
-            DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             DateTime dt1 = DateTime.Now;
@@ -332,8 +324,6 @@ namespace StockQuote
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
-            mySubMatch_2 = "0";
-            myData1 = null;
             myData1_1 = null;
             myData2 = null;
 
@@ -353,7 +343,6 @@ namespace StockQuote
                 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                mySubMatch_2 = mySubmatch;
                 
                 myVal1 = Convert.ToDouble(mySubmatch);
 
@@ -573,9 +562,7 @@ namespace StockQuote
 
             Double myValoreFinale;
             String myValoreStr;
-            String mySubMatch_2;
             String myDataUpdate = "";
-            String myData1;
             String myData1_1;
             String myData2;
             String myAppMat;
@@ -585,8 +572,7 @@ namespace StockQuote
             if (key == 0) { return false; }
             String myProdIsin = Prodotti.riportaIsin(key);
 
-            DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             DateTime dt1 = DateTime.Now;
@@ -598,8 +584,6 @@ namespace StockQuote
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
-            mySubMatch_2 = "0";
-            myData1 = null;
             myData1_1 = null;
             myData2 = null;
 
@@ -617,7 +601,6 @@ namespace StockQuote
 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                mySubMatch_2 = mySubmatch;
                 myVal1 = Convert.ToDouble(mySubmatch);
 
                 Ris1 = true;
@@ -813,13 +796,11 @@ namespace StockQuote
 
             String mySubmatch;
             Double myVal1 = 0;
-            Double myVal1_1 = 0;
 
             String myValuta = null;
             String myValoreStr;
             String mySubMatch_2;
             String myDataUpdate;
-            String myData1;
             String myData1_1;
             String myData2;
             String myAppMat;
@@ -829,8 +810,7 @@ namespace StockQuote
             if (key == 0) { return false; }
             String myProdIsin = Prodotti.riportaIsin(key);
 
-            DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             DateTime dt1 = DateTime.Now;
@@ -844,7 +824,6 @@ namespace StockQuote
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
             mySubMatch_2 = "0";
-            myData1 = null;
             myData1_1 = null;
             myData2 = null;
 
@@ -861,12 +840,9 @@ namespace StockQuote
                 i1 = myMatch.LastIndexOf("</td>");
                 mySubmatch = myMatch.Substring(i0, i1 - i0);
 
-                myVal1_1 = 0;
 
                 if (mySubmatch.Trim() == "")
                 {
-                    myVal1_1 = 0;
-                   
                     myValoreStr = "";
                 }
                 else
@@ -988,12 +964,9 @@ namespace StockQuote
 
             String mySubmatch;
             Double myVal1 = 0;
-            Double myVal1_1 = 0;
 
             String myValoreStr;
             String myValuta = null;
-            String mySubMatch_2;
-            String myData1;
             String myData1_1;
             String myData2;
             String myAppMat;
@@ -1003,15 +976,12 @@ namespace StockQuote
             if (key == 0) { return false; }
             String myProdIsin = Prodotti.riportaIsin(key);
 
-            DateTime dtMinimo = DateTime.Now;
-            dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
 
 
             
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
-            mySubMatch_2 = "0";
-            myData1 = null;
             myData1_1 = null;
             myData2 = null;
 
@@ -1026,7 +996,6 @@ namespace StockQuote
                 i1 = myMatch.LastIndexOf("</td>");
                 mySubmatch = myMatch.Substring(i0, i1 - i0);
 
-                myVal1_1 = 0;
 
 
                 // An empty or non-numeric first cell throws here, and the exception goes to the
@@ -1051,7 +1020,6 @@ namespace StockQuote
                     mySubmatch = myMatch.Substring(i0, i1 - i0);
                 }
 
-                mySubMatch_2 = mySubmatch;
                 myValuta = mySubmatch;
 
 

@@ -34,7 +34,7 @@ namespace myRegistryApp
                     key = Registry.LocalMachine.CreateSubKey(myPathReg);
                 }
 
-                key.SetValue(valueCode, value.ToString().Trim());
+                key.SetValue(valueCode, value.Trim());
                 key.Close();
                 return true;
             }
