@@ -25,7 +25,7 @@ namespace StockQuote
 
             string[] wsplitDir = General.pathSystem.Split(System.IO.Path.DirectorySeparatorChar);
             
-            // The folder name is the second segment of the program path, e.g. "C:\Apps\Tool\x.exe"
+            // The folder name is the second segment of the working folder's path, e.g. "C:\Apps\Tool\"
             // gives "Apps", so the path must have at least two segments.
             General.myFolder = wsplitDir[1];
 
@@ -98,7 +98,7 @@ namespace StockQuote
             // Recupera la key del prodotto selezionato
             string wSubKeySTOCK = General.MYAPP_REGISTRY + General.myFolder;
             myRegistryApp.RegGest mySTOCKREGISTRY = new myRegistryApp.RegGest();
-            // A missing registry value converts to 0, so the lookup then searches for key 0.
+            // A missing registry value comes back empty, which Convert.ToInt32 rejects; Main logs it.
             Int32 myKEY = Convert.ToInt32(mySTOCKREGISTRY.getValue(wSubKeySTOCK, "key"));            
 
             riportaLinkProdxKey(myKEY);
@@ -108,7 +108,7 @@ namespace StockQuote
 
             mySTOCKREGISTRY = null;
 
-            // Downlaod dato Borsa.
+            // Download dato Borsa.
             if (myTKLinkBorsa.Length > 0 && !downloadValue.aggiornaValoriBorsa(myKEY, myTKLinkBorsa, 0, memDBReg))
             {
                 MessageBox.Show("Impossibile aggiornare i valori del prodotto " + '"' + myISIN + '"', "StockQuote",
@@ -165,7 +165,7 @@ namespace StockQuote
                         myTKLinkMStar = wRetDbReader["TKLinkMStar"].ToString().Trim();
                     }
 
-                    // link BuleRating
+                    // link BlueRating
                     if (wRetDbReader["TKLinkBlueRating"].ToString().Trim().Length > 0)
                     {
                         myTKLinkBluerating = wRetDbReader["TKLinkBlueRating"].ToString().Trim();
