@@ -140,17 +140,18 @@ namespace StockQuote
 
             // Quotes dated more than 7 days before now are not stored.
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            // Pages are Italian text, such as 12,345 and 25/03/2024, whatever the current culture.
+            CultureInfo info = new CultureInfo("it-IT");
 
-            // Keeps only the first 11 characters of the current date-time text, then parses them
-            // back to get today's date at midnight. This depends on the current culture's format.
-            // For example, "25/03/2024 10:15:00" becomes "25/03/2024 ". A short date text under 11
-            // characters makes Substring throw.
+            // Keeps only the first 11 characters of the current date-time text in Italian form,
+            // then parses them back to get today's date at midnight. For example,
+            // "25/03/2024 10:15:00" becomes "25/03/2024 ".
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString();
+            string dt1Str = dt1.ToString(info);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str);
+            dt1 = DateTime.Parse(dt1Str, info);
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
@@ -189,7 +190,7 @@ namespace StockQuote
 
                 String[] myPar = mySubmatch.Split();
 
-                myVal = Convert.ToDouble(myPar[0].Trim());
+                myVal = Convert.ToDouble(myPar[0].Trim(), info);
 
                 if (myVal > 0)
                 {
@@ -232,22 +233,22 @@ namespace StockQuote
 
                     dt1 = dt1.Subtract(y1);
 
-                    myAppMat = dt1.ToString();
+                    myAppMat = dt1.ToString(info);
 
 
                 }
 
 
-                DateTime myDateApp = DateTime.Parse(myAppMat);
+                DateTime myDateApp = DateTime.Parse(myAppMat, info);
                 // The MM/dd text is used only as a non-empty check. The dd/MM text is both stored
-                // and re-parsed for the age test, which again depends on the current culture.
+                // and read back with the same format for the age test.
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDateApp);
                 myData2 = String.Format("{0:dd/MM/yyyy}", myDateApp);
 
                 if (myData1_1.Length > 0 && myValoreFinale > 0)
                 {
 
-                    DateTime dt1_1 = DateTime.Parse(myData2.Trim());
+                    DateTime dt1_1 = DateTime.ParseExact(myData2.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
 
 
                     int riscC = System.DateTime.Compare(dt1_1, dtMinimo);
@@ -313,14 +314,15 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            CultureInfo info = new CultureInfo("it-IT");
 
 
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString();
+            string dt1Str = dt1.ToString(info);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str);
+            dt1 = DateTime.Parse(dt1Str, info);
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
@@ -344,7 +346,7 @@ namespace StockQuote
                 if (mySubmatch == "") mySubmatch = "0";
 
                 
-                myVal1 = Convert.ToDouble(mySubmatch);
+                myVal1 = Convert.ToDouble(mySubmatch, info);
 
                 Ris1 = true;
             }
@@ -364,7 +366,7 @@ namespace StockQuote
 
                 try
                 {
-                    DateTime myData = DateTime.Parse(mySubmatch);
+                    DateTime myData = DateTime.Parse(mySubmatch, info);
                     // A quote dated today is recorded as yesterday. A date that cannot be parsed
                     // leaves the text empty, which also falls back to yesterday below.
                     if (myData == dt1)
@@ -373,7 +375,7 @@ namespace StockQuote
 
                         dt1 = dt1.Subtract(y1);
 
-                        mySubmatch = dt1.ToString();
+                        mySubmatch = dt1.ToString(info);
 
 
                     }
@@ -412,7 +414,7 @@ namespace StockQuote
 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                myVal2 = Convert.ToDouble(mySubmatch);
+                myVal2 = Convert.ToDouble(mySubmatch, info);
 
                 // Some pages write the cell tag with a space before ">". That variant's offset is
                 // 18, and the currency is in the cell after the first match.
@@ -500,9 +502,9 @@ namespace StockQuote
 
                     dt1 = dt1.Subtract(y1);
 
-                    myAppMat = dt1.ToString();
+                    myAppMat = dt1.ToString(info);
                 }
-                DateTime myDateApp = DateTime.Parse(myAppMat);
+                DateTime myDateApp = DateTime.Parse(myAppMat, info);
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDateApp);
                 myData2 = String.Format("{0:dd/MM/yyyy}", myDateApp);
 
@@ -510,7 +512,7 @@ namespace StockQuote
                 if (myData1_1.Length > 0 && myValoreFinale > 0)
                 {
 
-                    DateTime dt1_1 = DateTime.Parse(myData2.Trim());
+                    DateTime dt1_1 = DateTime.ParseExact(myData2.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
 
 
                     int riscC = System.DateTime.Compare(dt1_1, dtMinimo);
@@ -573,14 +575,15 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            CultureInfo info = new CultureInfo("it-IT");
 
 
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString();
+            string dt1Str = dt1.ToString(info);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str);
+            dt1 = DateTime.Parse(dt1Str, info);
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
@@ -601,7 +604,7 @@ namespace StockQuote
 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                myVal1 = Convert.ToDouble(mySubmatch);
+                myVal1 = Convert.ToDouble(mySubmatch, info);
 
                 Ris1 = true;
             }
@@ -620,14 +623,14 @@ namespace StockQuote
 
                 try
                 {
-                    DateTime myData = DateTime.Parse(mySubmatch);
+                    DateTime myData = DateTime.Parse(mySubmatch, info);
                     if (myData == dt1)
                     {
                         TimeSpan y1 = new TimeSpan(1, 0, 0, 0);
 
                         dt1 = dt1.Subtract(y1);
 
-                        mySubmatch = dt1.ToString();
+                        mySubmatch = dt1.ToString(info);
 
 
                     }
@@ -663,7 +666,7 @@ namespace StockQuote
 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                myVal2 = Convert.ToDouble(mySubmatch);
+                myVal2 = Convert.ToDouble(mySubmatch, info);
 
                 myRegExp = "" + "<td class=" + '"' + "name" + '"' + " >" +
                                        "((.|\n)*?)" + "</td>";
@@ -743,16 +746,16 @@ namespace StockQuote
 
                     dt1 = dt1.Subtract(y1);
 
-                    myAppMat = dt1.ToString();
+                    myAppMat = dt1.ToString(info);
                 }
-                DateTime myDateApp = DateTime.Parse(myAppMat);
+                DateTime myDateApp = DateTime.Parse(myAppMat, info);
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDateApp);
                 myData2 = String.Format("{0:dd/MM/yyyy}", myDateApp);
 
                 if (myData1_1.Length > 0 && myValoreFinale > 0)
                 {
 
-                    DateTime dt1_1 = DateTime.Parse(myData2.Trim());
+                    DateTime dt1_1 = DateTime.ParseExact(myData2.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
 
 
                     int riscC = System.DateTime.Compare(dt1_1, dtMinimo);
@@ -811,14 +814,15 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            CultureInfo info = new CultureInfo("it-IT");
 
 
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString();
+            string dt1Str = dt1.ToString(info);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str);
+            dt1 = DateTime.Parse(dt1Str, info);
 
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
@@ -847,7 +851,7 @@ namespace StockQuote
                 }
                 else
                 {
-                    myVal1 = Convert.ToDouble(mySubmatch);
+                    myVal1 = Convert.ToDouble(mySubmatch, info);
 
 
                     myAppMat = myVal1.ToString();
@@ -877,14 +881,14 @@ namespace StockQuote
                 // the check below then skips the write.
                 try
                 {
-                    DateTime myData = DateTime.Parse(mySubmatch);
+                    DateTime myData = DateTime.Parse(mySubmatch, info);
                     if (myData == dt1)
                     {
                         TimeSpan y1 = new TimeSpan(1, 0, 0, 0);
 
                         dt1 = dt1.Subtract(y1);
 
-                        mySubmatch = dt1.ToString();
+                        mySubmatch = dt1.ToString(info);
 
 
                     }
@@ -901,7 +905,7 @@ namespace StockQuote
 
                 try
                 {
-                    DateTime myDate1 = DateTime.Parse(mySubmatch);
+                    DateTime myDate1 = DateTime.Parse(mySubmatch, info);
                     myData1_1 = String.Format("{0:MM/dd/yyyy}", myDate1);
                     myData2 = String.Format("{0:dd/MM/yyyy}", myDate1);
                     
@@ -918,7 +922,7 @@ namespace StockQuote
                 if (myData1_1.Length > 0 && myValoreStr.Length > 0)
                 {
 
-                    DateTime dt1_1 = DateTime.Parse(myData2.Trim());
+                    DateTime dt1_1 = DateTime.ParseExact(myData2.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
 
 
                     int riscC = System.DateTime.Compare(dt1_1, dtMinimo);
@@ -977,6 +981,7 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
+            CultureInfo info = new CultureInfo("it-IT");
 
 
             
@@ -1000,7 +1005,7 @@ namespace StockQuote
 
                 // An empty or non-numeric first cell throws here, and the exception goes to the
                 // caller.
-                myVal1 = Convert.ToDouble(mySubmatch);
+                myVal1 = Convert.ToDouble(mySubmatch, info);
 
 
                 myAppMat = myVal1.ToString();
@@ -1037,14 +1042,14 @@ namespace StockQuote
                 }
 
                 // If the date cell is missing, this parses the leftover currency text and throws.
-                DateTime myDate1 = DateTime.Parse(mySubmatch);
+                DateTime myDate1 = DateTime.Parse(mySubmatch, info);
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDate1);
                 myData2 = String.Format("{0:dd/MM/yyyy}", myDate1);
 
                 if (myData1_1.Length > 0 && myVal1 > 0)
                 {
 
-                    DateTime dt1_1 = DateTime.Parse(myData2.Trim());
+                    DateTime dt1_1 = DateTime.ParseExact(myData2.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
 
 
                     int riscC = System.DateTime.Compare(dt1_1, dtMinimo);
@@ -1131,13 +1136,13 @@ namespace StockQuote
             String myDtStr;
             DateTime myDt;
 
-            myDtStr = DateTime.Now.ToString();
+            myDtStr = DateTime.Now.ToString(CultureInfo.CreateSpecificCulture("it-IT"));
 
             i0 = 0;
             i1 = 11;
             myDtStr = myDtStr.Substring(i0, i1 - i0);
 
-            myDt = DateTime.Parse(myDtStr);
+            myDt = DateTime.Parse(myDtStr, CultureInfo.CreateSpecificCulture("it-IT"));
 
 
 
@@ -1170,14 +1175,13 @@ namespace StockQuote
 
                     myValUpload = mySubBlock;
 
-                   // Dots become commas before conversion, so the parse assumes the current
-                   // culture uses a decimal comma, as Italian does. The raw text is kept
-                   // separately for ValoreText.
+                   // Dots become commas before conversion, which reads them as the Italian
+                   // decimal comma. The raw text is kept separately for ValoreText.
                    if (General.myIsNumeric(mySubBlock))
                     {
                         mySubBlock = mySubBlock.Replace(".", ",");
 
-                        myValUpload_1 = Convert.ToDouble(mySubBlock);
+                        myValUpload_1 = Convert.ToDouble(mySubBlock, info);
 
                     }
                     else

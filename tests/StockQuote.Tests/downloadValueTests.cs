@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Mono.Data.Sqlite;
 using Xunit;
 
@@ -20,47 +23,61 @@ namespace StockQuote.Tests
             return string.Concat(testi.Select(t => "<td class=\"name\">" + t + "</td>\n"));
         }
 
-        // Pages as each parser reads them; the quote is two days old.
+        // The quote's age in days: 2, or 3 where day and month are equal, so a month-first culture misreads it.
+        static readonly int fa = DateTime.Today.AddDays(-2).Day == DateTime.Today.AddDays(-2).Month ? 3 : 2;
+
+        // Pages as each parser reads them.
         public static readonly object[][] pagine =
         {
             new object[] { "/borsa/etf/scheda/IT0000000005.html",
-                paginaETF(giorno(2, "dd/MM/yyyy")),
+                paginaETF(giorno(fa, "dd/MM/yyyy")),
                 "12.345", "EUR" },
             // A share page with the spaced "name" cells: the currency is the second of them.
             new object[] { "/borsa/azioni/scheda/IT0000000005.html",
-                "<td width=20% class=\"even_ht\">8,52</td>\n<td width=20% class=\"even_ht\">" + giorno(2, "dd/MM/yy") + "</td>\n" +
+                "<td width=20% class=\"even_ht\">8,52</td>\n<td width=20% class=\"even_ht\">" + giorno(fa, "dd/MM/yy") + "</td>\n" +
                 celleName("Ultimo", "x", "8,50") + "<td class=\"name\" >Valuta</td><td class=\"name\" >USD</td>",
                 "8.52", "USD" },
             // A bond page without them: the currency is the 15th "name" cell.
             new object[] { "/borsa/obbligazioni/mot/IT0000000005.html",
-                "<td width=20% class=\"even_ht\">101,25</td>\n<td width=20% class=\"even_ht\">" + giorno(2, "dd/MM/yy") + "</td>\n" +
+                "<td width=20% class=\"even_ht\">101,25</td>\n<td width=20% class=\"even_ht\">" + giorno(fa, "dd/MM/yy") + "</td>\n" +
                 celleName("Ultimo", "x", "101,20", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13", "Valuta", "GBP"),
                 "101.25", "GBP" },
             // A closed fund's page has no currency: it is always EUR.
             new object[] { "/borsa/fondi-chiusi/scheda/IT0000000005.html",
-                "<td width=20% class=\"even_ht\">5,432</td><td width=20% class=\"even_ht\">" + giorno(2, "dd/MM/yyyy") + " - 17:35</td>",
+                "<td width=20% class=\"even_ht\">5,432</td><td width=20% class=\"even_ht\">" + giorno(fa, "dd/MM/yyyy") + " - 17:35</td>",
                 "5.432", "EUR" },
             new object[] { "/borsa/fondi/scheda/IT0000000005.html",
-                "<td>6,789</td><td class=\"name\">CHF</td><td>x</td><td>" + giorno(2, "dd/MM/yyyy") + "</td>",
+                "<td>6,789</td><td class=\"name\">CHF</td><td>x</td><td>" + giorno(fa, "dd/MM/yyyy") + "</td>",
                 "6.789", "CHF" },
         };
 
-        [Theory]
-        [MemberData(nameof(pagine))]
-        public void eachPageKindStoresItsQuote(string path, string html, string valore, string valuta)
+        // Each page under the Italian culture and under one with a decimal dot and the month first.
+        public static IEnumerable<object[]> pagineInCultura()
         {
+            return new[] { "it-IT", "en-US" }.SelectMany(cultura => pagine.Select(p => p.Concat(new object[] { cultura }).ToArray()));
+        }
+
+        [Theory]
+        [MemberData(nameof(pagineInCultura))]
+        public void eachPageKindStoresItsQuote(string path, string html, string valore, string valuta, string cultura)
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(cultura);
             pagina(BORSA + path, html);
 
             Assert.True(downloadValue.aggiornaValoriBorsa(KEY, path, 0, 2));
 
-            Assert.Equal(giorno(2, "dd/MM/yyyy"), registro(CARTELLA_REG, "data"));
+            Assert.Equal(giorno(fa, "dd/MM/yyyy"), registro(CARTELLA_REG, "data"));
             Assert.Equal(valore, registro(CARTELLA_REG, "valore"));
             Assert.Equal(valuta, registro(CARTELLA_REG, "valuta"));
         }
 
-        [Fact]
-        public void aSharePriceOfTodayIsStoredAsYesterday()
+        // hu-HU writes today as "2026. 12. 14.", longer than ten characters.
+        [Theory]
+        [InlineData("it-IT")]
+        [InlineData("hu-HU")]
+        public void aSharePriceOfTodayIsStoredAsYesterday(string cultura)
         {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(cultura);
             string path = "/borsa/azioni/scheda/oggi.html";
             pagina(BORSA + path, "<td width=20% class=\"even_ht\">8,52</td>\n<td width=20% class=\"even_ht\">" + giorno(0, "dd/MM/yy") + "</td>\n" +
                                  celleName("Ultimo", "x", "8,50") + "<td class=\"name\" >Valuta</td><td class=\"name\" >EUR</td>");
@@ -90,9 +107,12 @@ namespace StockQuote.Tests
             Assert.Equal("", registro(CARTELLA_REG, "data"));
         }
 
-        [Fact]
-        public void euroTLXQuoteFillsTheProductTMPRow()
+        [Theory]
+        [InlineData("it-IT")]
+        [InlineData("en-US")]
+        public void euroTLXQuoteFillsTheProductTMPRow(string cultura)
         {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(cultura);
             sql("INSERT INTO ProdottiTMP (key) VALUES (5)");
             string url = "http://www.eurotlx.com/strumenti/dettaglio/IT0000000005";
             pagina(url, "<table><thead><tr><th colspan='2'>Dati ultimo contratto</th></tr></thead>\n<tbody>" +
