@@ -174,7 +174,7 @@ namespace StockQuote
                     // link Altri
                     if (wRetDbReader["TKLinkAltri"].ToString().Trim().Length > 0)
                     {
-                        myIdMFinanza = wRetDbReader["TKLinkAltri"].ToString().Trim();
+                        myLinkTKLinkAltri = wRetDbReader["TKLinkAltri"].ToString().Trim();
                     }
                 }
 
