@@ -24,9 +24,10 @@ namespace myRegistryApp
         /// </summary>
         public bool setValue(string myPathReg, string valueCode, string value)
         {
+            RegistryKey key = null;
             try
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(myPathReg, true);
+                key = Registry.LocalMachine.OpenSubKey(myPathReg, true);
 
                 if (key == null)
                 {
@@ -35,12 +36,15 @@ namespace myRegistryApp
                 }
 
                 key.SetValue(valueCode, value.Trim());
-                key.Close();
                 return true;
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (key != null) key.Close();
             }
 
         }
