@@ -19,6 +19,11 @@ namespace StockQuote
         const Int32 kRWTimeOut = 5000;
 
         /// <summary>
+        /// Pages are Italian text, such as 12,345 and 25/03/2024, whatever the current culture.
+        /// </summary>
+        static readonly CultureInfo kCulturaPagine = new CultureInfo("it-IT");
+
+        /// <summary>
         /// Builds the full page address from a relative path and picks a parser by the path
         /// segment. Returns true if at least one matching parser stored a quote. Each failure is
         /// appended to the log file with the product's ISIN and key.
@@ -140,18 +145,16 @@ namespace StockQuote
 
             // Quotes dated more than 7 days before now are not stored.
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
-            // Pages are Italian text, such as 12,345 and 25/03/2024, whatever the current culture.
-            CultureInfo info = new CultureInfo("it-IT");
 
             // Keeps only the first 11 characters of the current date-time text in Italian form,
             // then parses them back to get today's date at midnight. For example,
             // "25/03/2024 10:15:00" becomes "25/03/2024 ".
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString(info);
+            string dt1Str = dt1.ToString(kCulturaPagine);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str, info);
+            dt1 = DateTime.Parse(dt1Str, kCulturaPagine);
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
@@ -190,7 +193,7 @@ namespace StockQuote
 
                 String[] myPar = mySubmatch.Split();
 
-                myVal = Convert.ToDouble(myPar[0].Trim(), info);
+                myVal = Convert.ToDouble(myPar[0].Trim(), kCulturaPagine);
 
                 if (myVal > 0)
                 {
@@ -233,13 +236,13 @@ namespace StockQuote
 
                     dt1 = dt1.Subtract(y1);
 
-                    myAppMat = dt1.ToString(info);
+                    myAppMat = dt1.ToString(kCulturaPagine);
 
 
                 }
 
 
-                DateTime myDateApp = DateTime.Parse(myAppMat, info);
+                DateTime myDateApp = DateTime.Parse(myAppMat, kCulturaPagine);
                 // The MM/dd text is used only as a non-empty check. The dd/MM text is both stored
                 // and read back with the same format for the age test.
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDateApp);
@@ -314,15 +317,14 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
-            CultureInfo info = new CultureInfo("it-IT");
 
 
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString(info);
+            string dt1Str = dt1.ToString(kCulturaPagine);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str, info);
+            dt1 = DateTime.Parse(dt1Str, kCulturaPagine);
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
@@ -346,7 +348,7 @@ namespace StockQuote
                 if (mySubmatch == "") mySubmatch = "0";
 
                 
-                myVal1 = Convert.ToDouble(mySubmatch, info);
+                myVal1 = Convert.ToDouble(mySubmatch, kCulturaPagine);
 
                 Ris1 = true;
             }
@@ -366,7 +368,7 @@ namespace StockQuote
 
                 try
                 {
-                    DateTime myData = DateTime.Parse(mySubmatch, info);
+                    DateTime myData = DateTime.Parse(mySubmatch, kCulturaPagine);
                     // A quote dated today is recorded as yesterday. A date that cannot be parsed
                     // leaves the text empty, which also falls back to yesterday below.
                     if (myData == dt1)
@@ -375,7 +377,7 @@ namespace StockQuote
 
                         dt1 = dt1.Subtract(y1);
 
-                        mySubmatch = dt1.ToString(info);
+                        mySubmatch = dt1.ToString(kCulturaPagine);
 
 
                     }
@@ -414,7 +416,7 @@ namespace StockQuote
 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                myVal2 = Convert.ToDouble(mySubmatch, info);
+                myVal2 = Convert.ToDouble(mySubmatch, kCulturaPagine);
 
                 // Some pages write the cell tag with a space before ">". That variant's offset is
                 // 18, and the currency is in the cell after the first match.
@@ -502,9 +504,9 @@ namespace StockQuote
 
                     dt1 = dt1.Subtract(y1);
 
-                    myAppMat = dt1.ToString(info);
+                    myAppMat = dt1.ToString(kCulturaPagine);
                 }
-                DateTime myDateApp = DateTime.Parse(myAppMat, info);
+                DateTime myDateApp = DateTime.Parse(myAppMat, kCulturaPagine);
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDateApp);
                 myData2 = String.Format("{0:dd/MM/yyyy}", myDateApp);
 
@@ -575,15 +577,14 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
-            CultureInfo info = new CultureInfo("it-IT");
 
 
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString(info);
+            string dt1Str = dt1.ToString(kCulturaPagine);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str, info);
+            dt1 = DateTime.Parse(dt1Str, kCulturaPagine);
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
             myMatch = null;
@@ -604,7 +605,7 @@ namespace StockQuote
 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                myVal1 = Convert.ToDouble(mySubmatch, info);
+                myVal1 = Convert.ToDouble(mySubmatch, kCulturaPagine);
 
                 Ris1 = true;
             }
@@ -623,14 +624,14 @@ namespace StockQuote
 
                 try
                 {
-                    DateTime myData = DateTime.Parse(mySubmatch, info);
+                    DateTime myData = DateTime.Parse(mySubmatch, kCulturaPagine);
                     if (myData == dt1)
                     {
                         TimeSpan y1 = new TimeSpan(1, 0, 0, 0);
 
                         dt1 = dt1.Subtract(y1);
 
-                        mySubmatch = dt1.ToString(info);
+                        mySubmatch = dt1.ToString(kCulturaPagine);
 
 
                     }
@@ -666,7 +667,7 @@ namespace StockQuote
 
                 if (mySubmatch == "") mySubmatch = "0";
 
-                myVal2 = Convert.ToDouble(mySubmatch, info);
+                myVal2 = Convert.ToDouble(mySubmatch, kCulturaPagine);
 
                 myRegExp = "" + "<td class=" + '"' + "name" + '"' + " >" +
                                        "((.|\n)*?)" + "</td>";
@@ -746,9 +747,9 @@ namespace StockQuote
 
                     dt1 = dt1.Subtract(y1);
 
-                    myAppMat = dt1.ToString(info);
+                    myAppMat = dt1.ToString(kCulturaPagine);
                 }
-                DateTime myDateApp = DateTime.Parse(myAppMat, info);
+                DateTime myDateApp = DateTime.Parse(myAppMat, kCulturaPagine);
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDateApp);
                 myData2 = String.Format("{0:dd/MM/yyyy}", myDateApp);
 
@@ -814,15 +815,14 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
-            CultureInfo info = new CultureInfo("it-IT");
 
 
             DateTime dt1 = DateTime.Now;
-            string dt1Str = dt1.ToString(info);
+            string dt1Str = dt1.ToString(kCulturaPagine);
             i0 = 0;
             i1 = 11;
             dt1Str = dt1Str.Substring(i0, i1 - i0);
-            dt1 = DateTime.Parse(dt1Str, info);
+            dt1 = DateTime.Parse(dt1Str, kCulturaPagine);
 
 
             myDati = PaginaWEB.downloadWebPage(key, myURL, timeOut, kRWTimeOut, parInStr);
@@ -851,7 +851,7 @@ namespace StockQuote
                 }
                 else
                 {
-                    myVal1 = Convert.ToDouble(mySubmatch, info);
+                    myVal1 = Convert.ToDouble(mySubmatch, kCulturaPagine);
 
 
                     myAppMat = myVal1.ToString();
@@ -881,14 +881,14 @@ namespace StockQuote
                 // the check below then skips the write.
                 try
                 {
-                    DateTime myData = DateTime.Parse(mySubmatch, info);
+                    DateTime myData = DateTime.Parse(mySubmatch, kCulturaPagine);
                     if (myData == dt1)
                     {
                         TimeSpan y1 = new TimeSpan(1, 0, 0, 0);
 
                         dt1 = dt1.Subtract(y1);
 
-                        mySubmatch = dt1.ToString(info);
+                        mySubmatch = dt1.ToString(kCulturaPagine);
 
 
                     }
@@ -905,7 +905,7 @@ namespace StockQuote
 
                 try
                 {
-                    DateTime myDate1 = DateTime.Parse(mySubmatch, info);
+                    DateTime myDate1 = DateTime.Parse(mySubmatch, kCulturaPagine);
                     myData1_1 = String.Format("{0:MM/dd/yyyy}", myDate1);
                     myData2 = String.Format("{0:dd/MM/yyyy}", myDate1);
                     
@@ -981,7 +981,6 @@ namespace StockQuote
             String myProdIsin = Prodotti.riportaIsin(key);
 
             DateTime dtMinimo = DateTime.Now.Subtract(new TimeSpan(General.kNumGGLimite, 0, 0, 0));
-            CultureInfo info = new CultureInfo("it-IT");
 
 
             
@@ -1005,7 +1004,7 @@ namespace StockQuote
 
                 // An empty or non-numeric first cell throws here, and the exception goes to the
                 // caller.
-                myVal1 = Convert.ToDouble(mySubmatch, info);
+                myVal1 = Convert.ToDouble(mySubmatch, kCulturaPagine);
 
 
                 myAppMat = myVal1.ToString();
@@ -1042,7 +1041,7 @@ namespace StockQuote
                 }
 
                 // If the date cell is missing, this parses the leftover currency text and throws.
-                DateTime myDate1 = DateTime.Parse(mySubmatch, info);
+                DateTime myDate1 = DateTime.Parse(mySubmatch, kCulturaPagine);
                 myData1_1 = String.Format("{0:MM/dd/yyyy}", myDate1);
                 myData2 = String.Format("{0:dd/MM/yyyy}", myDate1);
 
@@ -1136,13 +1135,13 @@ namespace StockQuote
             String myDtStr;
             DateTime myDt;
 
-            myDtStr = DateTime.Now.ToString(CultureInfo.CreateSpecificCulture("it-IT"));
+            myDtStr = DateTime.Now.ToString(kCulturaPagine);
 
             i0 = 0;
             i1 = 11;
             myDtStr = myDtStr.Substring(i0, i1 - i0);
 
-            myDt = DateTime.Parse(myDtStr, CultureInfo.CreateSpecificCulture("it-IT"));
+            myDt = DateTime.Parse(myDtStr, kCulturaPagine);
 
 
 
